@@ -1,3 +1,4 @@
+using Destructurama.Attributed;
 using Melnoren.Logging.Attributes.Abstractions;
 using Serilog.Core;
 using Serilog.Events;
@@ -9,7 +10,7 @@ namespace Melnoren.Logging.Attributes;
 /// Logs the value as a single scalar instead of destructuring it.
 /// </summary>
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property)]
-public sealed class LogAsScalarAttribute : MelnorenPropertyDestructuringAttribute
+public sealed class LogAsScalarAttribute : MelnorenPropertyDestructuringAttribute, ITypeDestructuringAttribute
 {
     private bool _isMutable;
 

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Mvc.Filters;
 using Serilog.Context;
 using Serilog;
 using Serilog.Events;
-using Valvilio.Extentions.RequestReading;
 using Microsoft.Extensions.DependencyInjection;
 using Melnoren.Helpers;
 using Melnoren.Logging.Attributes;

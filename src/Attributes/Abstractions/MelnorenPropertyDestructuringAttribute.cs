@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using Destructurama.Attributed;
 using Serilog.Core;
 using Serilog.Events;
 
@@ -9,7 +10,7 @@ namespace Melnoren.Logging.Attributes.Abstractions;
 /// Base type for attributes that replace a property's logged value. Returning true promises a
 /// non-null property.
 /// </summary>
-public abstract class MelnorenPropertyDestructuringAttribute : Attribute
+public abstract class MelnorenPropertyDestructuringAttribute : Attribute, IPropertyDestructuringAttribute
 {
     public abstract bool TryCreateLogEventProperty(string name,
         object? value,
