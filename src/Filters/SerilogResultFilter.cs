@@ -58,7 +58,7 @@ internal sealed class SerilogResultFilter : IAsyncAlwaysRunResultFilter
             .ForContext<SerilogResultFilter>();
 
         LogContext.PushProperty("LogType", "RESPONSE");
-        LogContext.PushProperty("ResponsePayload", payload);
+        LogContext.PushProperty("ResponsePayload", payload, destructureObjects: true);
         LogContext.PushProperty("ResponseStatusCode", status);
         LogContext.PushProperty("ResponseDuration", ms);
         LogContext.PushProperty("ResponseContentType", executed.HttpContext.Response.ContentType);
@@ -137,12 +137,10 @@ internal sealed class SerilogResultFilter : IAsyncAlwaysRunResultFilter
             case ProblemDetails pd:
             {
                 var status = obj.StatusCode ?? 400;       // default to 400 if nothing
-                // Code uses obj.StatusCode, not status, so a missing status gives an empty Code
-                // while the response is sent as 400. The message prefers Title, then Detail, then
-                // empty.
+                // The message prefers Title, then Detail, then empty.
                 var transformed = await transformService.TransformAsync(context, new MessageResponse
                 {
-                    Code = $"{obj.StatusCode}",
+                    Code = $"{status}",
                     Message = pd.Title ?? pd.Detail ?? string.Empty
                 });
                 return Create(status, transformed);
