@@ -25,7 +25,7 @@ public class LogCipherAttribute : MelnorenPropertyDestructuringAttribute
     /// <summary>
     /// Null and empty strings are logged unchanged.
     /// </summary>
-    static string? FormatMaskedValue(string? val) =>
+    static string? FormatEncryptedValue(string? val) =>
         string.IsNullOrEmpty(val) ? val : val.RijndaelEncrypt();
 
     /// <summary>
@@ -35,10 +35,10 @@ public class LogCipherAttribute : MelnorenPropertyDestructuringAttribute
     static LogEventPropertyValue CreateValue(object? value) =>
         value switch {
             IEnumerable<string> stringList =>
-                new SequenceValue(stringList.Select(s => new ScalarValue(FormatMaskedValue(s)))),
+                new SequenceValue(stringList.Select(s => new ScalarValue(FormatEncryptedValue(s)))),
             string str =>
-                new ScalarValue(FormatMaskedValue(str)),
+                new ScalarValue(FormatEncryptedValue(str)),
             _ =>
-                new ScalarValue(FormatMaskedValue(JsonConvert.SerializeObject(value)))
+                new ScalarValue(FormatEncryptedValue(JsonConvert.SerializeObject(value)))
         };
 }

@@ -24,16 +24,16 @@ public class LogSha256Attribute : MelnorenPropertyDestructuringAttribute
         return true;
     }
 
-    static string? FormatMaskedValue(string? val) =>
+    static string? FormatHashedValue(string? val) =>
         string.IsNullOrEmpty(val) ? val : val.Sha256Hashing();
 
     static LogEventPropertyValue CreateValue(object? value) =>
         value switch {
             IEnumerable<string> stringList =>
-                new SequenceValue(stringList.Select(s => new ScalarValue(FormatMaskedValue(s)))),
+                new SequenceValue(stringList.Select(s => new ScalarValue(FormatHashedValue(s)))),
             string str =>
-                new ScalarValue(FormatMaskedValue(str)),
+                new ScalarValue(FormatHashedValue(str)),
             _ =>
-                new ScalarValue(FormatMaskedValue(JsonConvert.SerializeObject(value)))
+                new ScalarValue(FormatHashedValue(JsonConvert.SerializeObject(value)))
         };
 }
