@@ -23,10 +23,9 @@ public sealed class LogAsScalarAttribute : MelnorenPropertyDestructuringAttribut
         _isMutable = isMutable;
     }
 
-    public LogEventPropertyValue CreateLogEventPropertyValue(object? value, ILogEventPropertyValueFactory f)
+    public LogEventPropertyValue CreateLogEventPropertyValue(object? value, ILogEventPropertyValueFactory propertyValueFactory)
     {
-        var val = _isMutable ? value?.ToString() : value;
-        return new ScalarValue(val);
+        return new ScalarValue(_isMutable ? value?.ToString() : value);
     }
 
     public override bool TryCreateLogEventProperty(string name, object? value, ILogEventPropertyValueFactory propertyValueFactory, out LogEventProperty property)
