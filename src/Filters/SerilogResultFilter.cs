@@ -1,5 +1,6 @@
 using Melnoren.Extensions.Cipher;
 using Melnoren.Logging.Services.Abstractions;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Serilog.Context;
@@ -68,7 +69,7 @@ internal sealed class SerilogResultFilter : IAsyncAlwaysRunResultFilter
         LogContext.PushProperty("ResponseAppCode", appCode);
 
         // pick the right log level based on the actual status code
-        var level = status >= 400
+        var level = status >= StatusCodes.Status400BadRequest
                     ? LogEventLevel.Error
                     : LogEventLevel.Information;
 
@@ -128,7 +129,7 @@ internal sealed class SerilogResultFilter : IAsyncAlwaysRunResultFilter
         {
             case MessageResponse msg:
             {
-                var status = obj.StatusCode ?? 400;       // default to 400 if nothing
+                var status = obj.StatusCode ?? StatusCodes.Status400BadRequest;       // default to 400 if nothing
                 // TransformAsync may return null, in which case the response body becomes null.
                 var transformed = await transformService.TransformAsync(context, msg);
                 return Create(status, transformed);
@@ -136,7 +137,7 @@ internal sealed class SerilogResultFilter : IAsyncAlwaysRunResultFilter
 
             case ProblemDetails pd:
             {
-                var status = obj.StatusCode ?? 400;       // default to 400 if nothing
+                var status = obj.StatusCode ?? StatusCodes.Status400BadRequest;       // default to 400 if nothing
                 // The message prefers Title, then Detail, then empty.
                 var transformed = await transformService.TransformAsync(context, new MessageResponse
                 {
